@@ -1920,8 +1920,17 @@ namespace Common
         }
 
 
+        /// <summary>
+        /// Appends the content, after the time, as one line to log.txt beside the program. The
+        /// reader threads and the UI thread may log at once, so the thread lock guards the file.
+        /// </summary>
         public static void WriteInLog(string content, int flag)
         {
+            lock (obj)
+            {
+                System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log.txt"),
+                    DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + content + Environment.NewLine);
+            }
         }
 
 
@@ -1980,7 +1989,7 @@ namespace Common
     
             // Formats a report as decimal byte values, each followed by a space. For example,
             // bytes 0, 7, 3 become "0 7 3 ". sb is emptied first, so each call starts from
-            // nothing.
+            // nothing, and the list keeps the text, not sb itself, so earlier entries stay.
             sb.Remove(0, sb.Length);
         
             foreach (byte item in Input)
@@ -1990,7 +1999,7 @@ namespace Common
 
             }
         
-            _showCmdList.Add(sb);
+            _showCmdList.Add(sb.ToString());
         }
         #region 线程同步处理
         //线程锁
