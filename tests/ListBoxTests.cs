@@ -29,6 +29,13 @@ namespace Common.Tests
             return bitmap;
         }
 
+        static Bitmap Solid(Color color)
+        {
+            var bitmap = new Bitmap(446, 40);
+            using (Graphics g = Graphics.FromImage(bitmap)) g.Clear(color);
+            return bitmap;
+        }
+
         static int Count(Bitmap bitmap, int x, int y, int width, int height, Func<Color, bool> match)
         {
             int n = 0;
@@ -46,12 +53,17 @@ namespace Common.Tests
         [Fact]
         public void ListBoxEx_PaintsNumberedTitledCentredAndSelectedRows()
         {
+            Color background = Color.FromArgb(0, 0, 100), selected = Color.FromArgb(90, 90, 90);
             var box = new ListBoxEx();
-            box.Items.Add(new ListBoxItem { Title = "Down A", EventType = 1, Color = Color.Red });
+            box.Items.Add(new ListBoxItem { Title = "Down A", EventType = 1, Color = Color.Red, Iamge = Solid(background) });
             box.Items.Add(new ListBoxItem { Title = "Delay", EventType = 0, Color = Color.Blue });
-            box.Items.Add(new ListBoxItem { Title = "Up A", EventType = 2, Color = Color.Red });
+            box.Items.Add(new ListBoxItem { Title = "Up A", EventType = 2, Color = Color.Red, Iamge = Solid(background), ItemImage = Solid(selected) });
             box.mSelectIndexs.Add(2);
             Bitmap b = Paint(box);
+
+            // Iamge is the row's background; a selected row has ItemImage drawn over it.
+            Assert.Equal(background.ToArgb(), b.GetPixel(400, 20).ToArgb());
+            Assert.Equal(selected.ToArgb(), b.GetPixel(400, 100).ToArgb());
 
             // Row pitch 41: number at x 25, title at x 110, both in the item's colour.
             Assert.True(Count(b, 20, 10, 60, 25, Red) > 20);
