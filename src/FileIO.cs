@@ -37,6 +37,9 @@ namespace Common
         [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         public static extern IntPtr CreateEvent(IntPtr lpEventAttributes, Boolean bManualReset, Boolean bInitialState, String lpName);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern Boolean CloseHandle(IntPtr hObject);
+
         /// <summary>
         /// 向窗体投递消息，HIDCommonClass 用消息号 1125，wParam 为代码，lParam 为数值。
         /// </summary>

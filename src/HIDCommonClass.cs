@@ -470,6 +470,8 @@ namespace Common
                         IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt64() + 4);
 
                         devicePathName = Marshal.PtrToStringAuto(pDevicePathName);//获取设备路径，可以使用此路径获取设备句柄
+                        Marshal.FreeHGlobal(detailDataBuffer);
+                        detailDataBuffer = IntPtr.Zero;
 
                         //将路径添加到设备路径列表
                         devicePathNameList.Add(devicePathName);
@@ -479,6 +481,10 @@ namespace Common
                         {//匹配到的第一个设备
 
                             //用匹配到的第一个设备信息路径返回的句柄
+                            if (hidHandleMouse != null)
+                            {
+                                hidHandleMouse.Close();
+                            }
                             hidHandleMouse = FileIO.CreateFile(devicePathName, 0x80000000, 3, IntPtr.Zero, 0x3,0x40000000, 0);
 
                             // The probe handle is closed on a mismatch but kept open on a match,
@@ -609,6 +615,12 @@ namespace Common
                         endthreadMouse = true;
 
 
+                        // The handles of an earlier scan are closed before they are replaced.
+                        if (readHandleMouse != null)
+                        {
+                            readHandleMouse.Close();
+                            writeHandleMouse.Close();
+                        }
                         // The read handle is opened for overlapped reads (0x40000000), separate
                         // from the probe handle. The write handle passes no flags, so writes block
                         // until done.
@@ -748,6 +760,8 @@ namespace Common
                         IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt64() + 4);
 
                         devicePathName = Marshal.PtrToStringAuto(pDevicePathName);//获取设备路径，可以使用此路径获取设备句柄
+                        Marshal.FreeHGlobal(detailDataBuffer);
+                        detailDataBuffer = IntPtr.Zero;
 
                         //将路径添加到设备路径列表
                         devicePathNameList.Add(devicePathName);
@@ -758,6 +772,10 @@ namespace Common
                         {//匹配到的第一个设备
 
                             //用匹配到的第一个设备信息路径返回的句柄
+                            if (hidHandle != null)
+                            {
+                                hidHandle.Close();
+                            }
                             hidHandle = FileIO.CreateFile(devicePathName, 0x80000000, 3, IntPtr.Zero, 0x3, 0x40000000, 0);
 
                             if (!hidHandle.IsInvalid)
@@ -879,6 +897,12 @@ namespace Common
                         // This rethrows on failure. The catch below then shows a message box and
                         // no reader starts.
                         GetInputReportBufferSize();
+                        // The handles of an earlier scan are closed before they are replaced.
+                        if (readHandle != null)
+                        {
+                            readHandle.Close();
+                            writeHandle.Close();
+                        }
                         readHandle = FileIO.CreateFile(myDevicePathName, 0x80000000, 3, IntPtr.Zero, 0x3, 0x40000000, 0);
 
                         writeHandle = FileIO.CreateFile(myDevicePathOutput, 0xC0000000, 3, IntPtr.Zero, 0x3, 0, 0);
@@ -1014,8 +1038,8 @@ namespace Common
 
             // Everything below, including the event handlers raised here, runs on this thread, not
             // the UI thread. Any exception, such as an index past a short report or a throwing
-            // handler, lands in the empty catch at the end and ends the reader silently. endthread
-            // stays false in that case.
+            // handler, lands in the catch at the end, which logs it and ends the reader as if the
+            // keyboard were removed, so the next device notice scans for it again.
             try
             {
                 // Buffers are sized from MyHid.Capabilities once, at thread start. Keyboard and
@@ -1305,8 +1329,17 @@ namespace Common
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                WriteInLog("读取键盘数据异常：" + e.ToString(), 0);
+                endthread = true;
+                myDeviceDetected = false;
+            }
+            finally
+            {
+                FileIO.CloseHandle(MyEvent);
+                Marshal.FreeHGlobal(pMyBuffer);
+                Marshal.FreeHGlobal(myOverlapped);
             }
         }
         
@@ -1739,9 +1772,17 @@ namespace Common
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-               
+                WriteInLog("读取鼠标数据异常：" + e.ToString(), 0);
+                endthreadMouse = true;
+                myDeviceDetectedMouse = false;
+            }
+            finally
+            {
+                FileIO.CloseHandle(MyEvent);
+                Marshal.FreeHGlobal(pMyBuffer);
+                Marshal.FreeHGlobal(myOverlapped);
             }
         }
 

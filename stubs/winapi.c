@@ -59,7 +59,7 @@ static const GUID hid_guid = { 0x4d1e55b2, 0xf16f, 0x11cf, { 0x88, 0xcb, 0x00, 0
 typedef struct { char name[64]; unsigned vid, pid; char path[1024]; } device;
 typedef struct { device dev; char in[PATH_MAX]; char out[PATH_MAX]; } handle_entry;
 typedef struct { char in[PATH_MAX]; long taken; } queue_entry;
-typedef struct { int manual, signalled, pending, handle; unsigned char *buffer; int length; OVERLAPPED *ov; } event_entry;
+typedef struct { int manual, signalled, pending, handle, closed; unsigned char *buffer; int length; OVERLAPPED *ov; } event_entry;
 typedef struct { device *devs; int count; } set_entry;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
@@ -106,7 +106,7 @@ static handle_entry *find_handle(HANDLE h)
 static event_entry *find_event(HANDLE h)
 {
     intptr_t i = (intptr_t)h - EVENT_BASE;
-    return i >= 0 && i < event_count ? &events[i] : NULL;
+    return i >= 0 && i < event_count && !events[i].closed ? &events[i] : NULL;
 }
 
 static set_entry *find_set(HANDLE h)
@@ -361,6 +361,19 @@ HANDLE CreateEvent(void *lpEventAttributes, BOOL bManualReset, BOOL bInitialStat
     HANDLE h = (HANDLE)(intptr_t)(EVENT_BASE + event_count++);
     pthread_mutex_unlock(&lock);
     return h;
+}
+
+/* Events only; file handles are SafeFileHandles, which the runtime closes itself. */
+BOOL CloseHandle(HANDLE hObject)
+{
+    pthread_mutex_lock(&lock);
+    event_entry *e = find_event(hObject);
+    if (e)
+        e->closed = 1;
+    else
+        last_error = ERROR_INVALID_HANDLE;
+    pthread_mutex_unlock(&lock);
+    return e != NULL;
 }
 
 /* Overlapped reads only: completes at once when a report is waiting (signalling the event),

@@ -166,6 +166,14 @@ namespace Common.Tests
                 Stub.WaitFor(() => stub.Posted("834 0"));
                 Assert.Equal(16, hid.LastAccess);
                 Assert.Single(stub.Lines("kbd.out"), l => l.StartsWith("00 05 00"));
+
+                // A count past the report's end ends the reader as a removal, so code 7 scans again.
+                stub.Send("kbd", "00 07 03 00 ff");
+                Stub.WaitFor(() => hid.endthread);
+                Assert.False(hid.myDeviceDetected);
+                hid.OnDeviceChange(Message.Create(IntPtr.Zero, 0x219, new IntPtr(7), IntPtr.Zero));
+                Assert.False(hid.endthread);
+                Assert.True(stub.Posted("1 0"));
             }
         }
 
@@ -208,6 +216,10 @@ namespace Common.Tests
                 Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { hid.MouseMinheightH, hid.MouseMinheightL, hid.MouseAutoheightH, hid.MouseAutoheightL });
                 Assert.StartsWith("0 7 3 1 2 0 ", hid._showCmdList.Cast<object>().Last().ToString());
                 Assert.StartsWith("00 0b 00", stub.Lines("mouse.out").Single());
+
+                stub.Send("mouse", "00 0b 02 01 0f ff");
+                Stub.WaitFor(() => hid.endthreadMouse);
+                Assert.False(hid.myDeviceDetectedMouse);
             }
         }
 
