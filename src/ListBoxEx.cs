@@ -422,6 +422,11 @@ namespace Common
             _DescriptionColor=_DescriptionColor == System.Drawing.Color.Empty ? System.Drawing.Color.Black : _DescriptionColor;
             _BodyColor=_BodyColor == System.Drawing.Color.Empty ? System.Drawing.Color.LightSteelBlue : _BodyColor;
             _SelectedColor=_SelectedColor == System.Drawing.Color.Empty ? System.Drawing.Color.White : _SelectedColor;
+            // The brushes and pen of the previous paint are released before new ones are made.
+            if (TitleBrush != null) TitleBrush.Dispose();
+            if (DescriptionBrush != null) DescriptionBrush.Dispose();
+            if (BorderPens != null) BorderPens.Dispose();
+            if (SelectedBrush != null) SelectedBrush.Dispose();
             TitleBrush = new System.Drawing.SolidBrush(TitleColor);
             DescriptionBrush = new SolidBrush(DescriptionColor);
             BorderPens = new Pen(BodyColor);

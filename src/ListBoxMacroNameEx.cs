@@ -216,8 +216,10 @@ namespace Common
                 {
                     // The "+" of the new-macro row is roughly centred by starting it 13 px left of
                     // the middle; the selected row uses 26.5 pt and the normal row 27.5 pt.
-                    Font f = new Font(this.Font.FontFamily, 26.5f);
-                    pe.Graphics.DrawString("+", f, sb, this.Width / 2 - 13, rec.Y + 3);
+                    using (Font f = new Font(this.Font.FontFamily, 26.5f))
+                    {
+                        pe.Graphics.DrawString("+", f, sb, this.Width / 2 - 13, rec.Y + 3);
+                    }
                 }
             }
         }
@@ -243,8 +245,10 @@ namespace Common
             {
                 using (SolidBrush sb = new SolidBrush(((ListBoxItem)Items[Index]).Color))
                 {
-                    Font f = new Font(this.Font.FontFamily, 27.5f);
-                    pe.Graphics.DrawString("+", f, sb,this.Width/2-13, rec.Y + 3);
+                    using (Font f = new Font(this.Font.FontFamily, 27.5f))
+                    {
+                        pe.Graphics.DrawString("+", f, sb,this.Width/2-13, rec.Y + 3);
+                    }
                 }
             }
             else
@@ -338,6 +342,7 @@ namespace Common
             // selection already drawn.
             System.Windows.Forms.PaintEventArgs pe = new PaintEventArgs(this.CreateGraphics(), this.ClientRectangle);
             this.OnPaint(pe);
+            pe.Graphics.Dispose();
             this.Refresh();
             base.OnMouseDoubleClick(e);
         }
@@ -353,6 +358,11 @@ namespace Common
             _DescriptionColor =_DescriptionColor == System.Drawing.Color.Empty ? System.Drawing.Color.Black : _DescriptionColor;
             _BodyColor =_BodyColor == System.Drawing.Color.Empty ? System.Drawing.Color.LightSteelBlue : _BodyColor;
             _SelectedColor =_SelectedColor == System.Drawing.Color.Empty ? System.Drawing.Color.White : _SelectedColor;
+            // The brushes and pen of the previous paint are released before new ones are made.
+            if (TitleBrush != null) TitleBrush.Dispose();
+            if (DescriptionBrush != null) DescriptionBrush.Dispose();
+            if (BorderPens != null) BorderPens.Dispose();
+            if (SelectedBrush != null) SelectedBrush.Dispose();
             TitleBrush = new SolidBrush(_TitleColor);
             DescriptionBrush = new SolidBrush(_DescriptionColor);
             BorderPens = new Pen(this._BodyColor);
