@@ -151,14 +151,6 @@ namespace Common
             // 1-based row number, always i + 1. Rows with EventType 0 still consume a number even
             // though they do not show one.
             int myNum=0;
-            string indexText="";
-            //将选择的索引下标转化为字符串，供下面使用
-
-            for (int i = 0; i < mSelectIndexs.Count; ++i)
-            {
-                indexText += "," + mSelectIndexs[i];
-            }
-
 
             //宏列表框的绘制
 
@@ -208,7 +200,6 @@ namespace Common
                 pe.Graphics.DrawImage(((ListBoxItem)Items[Index]).Iamge, rec2);
             }
             
-            Rectangle rec3 = new Rectangle(rec.X, rec.Y, rec.Width, 49) ;
             DrawSelect(pe,Index,ref rec,myNum);
             // Event rows get their title drawn a second time in white over the coloured one
             // DrawSelect just drew, so selected titles end up white.
@@ -370,7 +361,7 @@ namespace Common
             }
             else if (_Num.Length >= 4)
             {
-                return _Num.ToString().Substring(0);
+                return _Num;
             }
 
             return sb.Append("0").ToString();
@@ -381,7 +372,7 @@ namespace Common
         /// </summary>
         /// <param name="pe">绘图类</param>
         /// <param name="Index">下标</param>
-        private void DrawDisbledItems(PaintEventArgs pe, int Index)
+        private void DrawDisabledItems(PaintEventArgs pe, int Index)
         { }
 
         /// <summary>
@@ -436,9 +427,8 @@ namespace Common
         #region 屏蔽鼠标滚轮
         protected override void WndProc(ref Message m)
         {
-            // 522 equals 0x020A, the WM_MOUSEWHEEL value named in ListBoxMacroNameEx; dropping it
-            // keeps the wheel from scrolling the list.
-            if (m.Msg == 522)
+            // Dropping the mouse wheel keeps it from scrolling the list.
+            if (m.Msg == ListBoxMacroNameEx.WM_MOUSEWHEEL)
             { }
             else
                 base.WndProc(ref m);

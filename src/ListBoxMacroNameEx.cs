@@ -16,9 +16,10 @@ namespace Common
         /// </summary>
         private const int WS_VSCROLL = 0x200000;
         /// <summary>
-        /// WndProc swallows this message, so the mouse wheel never scrolls this list.
+        /// WndProc here and in ListBoxEx swallows this message, so the mouse wheel never scrolls
+        /// either list.
         /// </summary>
-        private const int WM_MOUSEWHEEL = 0x020A;
+        internal const int WM_MOUSEWHEEL = 0x020A;
 
 
         private System.Drawing.Color _TitleColor;  //表示标题的
@@ -191,7 +192,7 @@ namespace Common
             using (SolidBrush sb = new SolidBrush(((ListBoxItem)Items[Index]).Color))
             {
                 pe.Graphics.DrawString(((ListBoxItem)Items[Index]).Title, this.Font, sb, 35, rec.Y + 15);
-            };
+            }
           
             // Time picks the type icon: 1 uses Resource1._1, 2 uses Resource1._3, 3 uses
             // Resource1._2, and any other value draws no icon.
@@ -280,7 +281,7 @@ namespace Common
         /// </summary>
         /// <param name="pe">绘图类</param>
         /// <param name="Index">下标</param>
-        private void DrawDisbledItems(PaintEventArgs pe, int Index)
+        private void DrawDisabledItems(PaintEventArgs pe, int Index)
         { }
 
 
