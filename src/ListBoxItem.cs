@@ -17,7 +17,7 @@ namespace Common
         private byte _KeyValue;
         private string _Title = string.Empty;
         private int _X;
-        private System.Drawing.Image _iamge;
+        private System.Drawing.Image _image;
         private System.Drawing.Color _color;
         private bool _IsNew = false;
         private System.Drawing.Image _NewSmallImage;
@@ -28,10 +28,10 @@ namespace Common
 
         private string _Description;
         /// <summary>
-        /// Separate from _iamge: ListBoxEx draws Iamge as the row background and ItemImage only on
+        /// Separate from _image: ListBoxEx draws Iamge as the row background and ItemImage only on
         /// selected rows.
         /// </summary>
-        private Image _Image;
+        private Image _ItemImage;
 
 
         #endregion
@@ -67,10 +67,10 @@ namespace Common
 
         public System.Drawing.Image Iamge
         {
-            get { return _iamge; }
+            get { return _image; }
             set
             {
-                _iamge = value;
+                _image = value;
             }
         }
 
@@ -151,9 +151,9 @@ namespace Common
         {
             get
             {
-                return _Image;
+                return _ItemImage;
             }
-            set { this._Image = value; }
+            set { this._ItemImage = value; }
         } 
 
 
