@@ -428,13 +428,12 @@ namespace Common
                             {
                                 foreach (string deviceName in devicePathNameList)
                                 {
-                                    string deviceNamepath = deviceName;
                                     //查找输出路径
-                                    if (deviceNamepath.IndexOf(Convert.ToString(MousePID, 16)) > -1)
+                                    if (deviceName.IndexOf(Convert.ToString(MousePID, 16)) > -1)
                                     {
                                         // For example, product id 0x1A2 gives "001a2".
                                         string connUSB = "00" + Convert.ToString(myProductID, 16);
-                                        if (deviceNamepath.IndexOf("mi_01") > -1 && deviceNamepath.IndexOf(connUSB) > -1)
+                                        if (deviceName.IndexOf("mi_01") > -1 && deviceName.IndexOf(connUSB) > -1)
                                         {
                                             myDeviceDetectedMouse = true;
                                             myDevicePathOutputMouse = deviceName;
@@ -539,12 +538,11 @@ namespace Common
                             {
                                 foreach (string deviceName in devicePathNameList)
                                 {
-                                    string deviceNamepath = deviceName;
                                     //查找输出路径
-                                    if (deviceNamepath.IndexOf(Convert.ToString(myVendorID, 16)) > -1)
+                                    if (deviceName.IndexOf(Convert.ToString(myVendorID, 16)) > -1)
                                     {
                                         string connUSB = "00" + Convert.ToString(myProductID, 16);
-                                        if (deviceNamepath.IndexOf("mi_01") > -1 && deviceNamepath.IndexOf(connUSB) > -1)
+                                        if (deviceName.IndexOf("mi_01") > -1 && deviceName.IndexOf(connUSB) > -1)
                                         {
                                             myDevicePathOutputMouse = deviceName;
                                         }
@@ -643,10 +641,8 @@ namespace Common
                             // at once.
                             endthreadMouse = false;
                             System.Threading.Thread.Sleep(50);
-                            System.Threading.ParameterizedThreadStart pts = new System.Threading.ParameterizedThreadStart(MyThreadMouseMethod);
-                            myMouseThread = new Thread(pts);
-                            object obj = null;
-                            myMouseThread.Start(obj);
+                            myMouseThread = new Thread(MyThreadMouseMethod);
+                            myMouseThread.Start();
                             // Setting IsBackground after Start still applies, so the mouse reader
                             // does not keep the process alive.
                             myMouseThread.IsBackground = true;
@@ -725,11 +721,10 @@ namespace Common
                             {
                                 foreach (string deviceName in devicePathNameList)
                                 {
-                                    string deviceNamepath = deviceName;
                                     //查找输出路径
-                                    if (deviceNamepath.IndexOf(Convert.ToString(KeyBoardPID, 16)) > -1)
+                                    if (deviceName.IndexOf(Convert.ToString(KeyBoardPID, 16)) > -1)
                                     {
-                                        if (deviceNamepath.IndexOf("mi_01") > -1 && deviceNamepath.IndexOf(Convert.ToString(KeyBoardPID, 16)) > -1)
+                                        if (deviceName.IndexOf("mi_01") > -1 && deviceName.IndexOf(Convert.ToString(KeyBoardPID, 16)) > -1)
                                         {
                                             myDeviceDetected = true;
                                             myDevicePathOutput = deviceName;
@@ -826,11 +821,10 @@ namespace Common
                             {
                                 foreach (string deviceName in devicePathNameList)
                                 {
-                                    string deviceNamepath = deviceName;
                                     //查找输出路径
-                                    if (deviceNamepath.IndexOf(Convert.ToString(myProductID, 16)) > -1)
+                                    if (deviceName.IndexOf(Convert.ToString(myProductID, 16)) > -1)
                                     {
-                                        if (deviceNamepath.IndexOf("mi_01") > -1 && deviceNamepath.IndexOf(Convert.ToString(myVendorID, 16)) > -1)
+                                        if (deviceName.IndexOf("mi_01") > -1 && deviceName.IndexOf(Convert.ToString(myVendorID, 16)) > -1)
                                         {
                                             myDeviceDetected = true;
                                             myDevicePathOutput = deviceName;
@@ -918,12 +912,10 @@ namespace Common
 
                             endthread = false;
                             System.Threading.Thread.Sleep(50);
-                            System.Threading.ParameterizedThreadStart pts = new System.Threading.ParameterizedThreadStart(MyThreadMethod);
-                            myThread = new Thread(pts);
-                            object obj = null;
+                            myThread = new Thread(MyThreadMethod);
                             // The keyboard reader is a foreground thread, so the process keeps
                             // running until endthread is set and the loop exits.
-                            myThread.Start(obj);
+                            myThread.Start();
                         }
                     }
 
@@ -933,7 +925,7 @@ namespace Common
                 }
                 return myDeviceDetected;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("发现设备尝试读取数据异常");
                 return myDeviceDetected;
@@ -958,8 +950,6 @@ namespace Common
                     tempv = (intvp)item;
                     if (tempv.vid == myVendorID && tempv.pid == myProductID)
                     {
-                        myVendorID = tempv.vid;
-                        myProductID = tempv.pid;
                         return true;
                     }
                 }
@@ -981,7 +971,7 @@ namespace Common
             try
             {
                 //获取HID驱动程序在其内部环形缓存中保持的输入报告的数目
-                bool success = MyHid.GetNumberOfInputBuffers(hidHandle, ref numberOfInputBuffers);
+                MyHid.GetNumberOfInputBuffers(hidHandle, ref numberOfInputBuffers);
             }
             catch (Exception e)
             {
@@ -1000,7 +990,7 @@ namespace Common
             try
             {
                 //获取HID驱动程序在其内部环形缓存中保持的输入报告的数目
-                bool success = MyHid.GetNumberOfInputBuffers(hidHandleMouse, ref numberOfInputBuffers);
+                MyHid.GetNumberOfInputBuffers(hidHandleMouse, ref numberOfInputBuffers);
             }
             catch (Exception e)
             {
@@ -1028,13 +1018,7 @@ namespace Common
             int ReturnValue = 0;
             bool noError;
             byte[] tempInputReport = null;
-
-
-             byte[] tempInputReport2=null;
-             int nNumInputBuffers = 0;
-          
-
-            DateTime dtFirstSave = DateTime.Now;
+            int nNumInputBuffers = 0;
 
             // Everything below, including the event handlers raised here, runs on this thread, not
             // the UI thread. Any exception, such as an index past a short report or a throwing
@@ -1046,8 +1030,7 @@ namespace Common
                 // mouse scans share MyHid, so this takes whatever the last scan stored. FindTheHid
                 // sets it just before starting this thread.
                 tempInputReport = new byte[MyHid.Capabilities.InputReportByteLength];
-                tempInputReport2 = new byte[MyHid.Capabilities.InputReportByteLength];
-                bool isSuccess = Hid.HidD_GetNumInputBuffers(readHandle, ref nNumInputBuffers);
+                Hid.HidD_GetNumInputBuffers(readHandle, ref nNumInputBuffers);
                 MyEvent = FileIO.CreateEvent(IntPtr.Zero, false, false, "");
                 myNativeOverlapped.OffsetLow = 0;
                 myNativeOverlapped.OffsetHigh = 0;
@@ -1231,7 +1214,6 @@ namespace Common
                                                                 // ByteTOWore as 15 two-byte characters. The
                                                                 // remaining zero bytes of temp are dropped there.
                                                                 Array.Copy(tempInputReport, 5, temp, 0, 30);
-                                                                string tempa = ByteTOWore(temp);
 
                                                                 MacroNameStruct mtemp = new MacroNameStruct();
                                                                 // Size is big-endian from bytes 35 and 36, for
@@ -1241,7 +1223,7 @@ namespace Common
                                                                 mtemp.Size = mtemp.Size | tempInputReport[36];
                                                                 mtemp.MacroID = tempInputReport[3];
                                                                 mtemp.PowerType = tempInputReport[4];
-                                                                mtemp.Name = tempa;
+                                                                mtemp.Name = ByteTOWore(temp);
                                                                 MacroNameList.myMacroName.Add(mtemp);
                                                             }
                                                             else
@@ -1414,16 +1396,11 @@ namespace Common
             int ReturnValue = 0;
             bool noError;
             byte[] tempInputReport = null;
-
-
-            byte[] tempInputReport2 = null;
             int nNumInputBuffers = 0;
-            DateTime dtFirstSave = DateTime.Now;
             try
             {
                 tempInputReport = new byte[MyHid.Capabilities.InputReportByteLength];
-                tempInputReport2 = new byte[MyHid.Capabilities.InputReportByteLength];
-                bool isSuccess = Hid.HidD_GetNumInputBuffers(readHandleMouse, ref nNumInputBuffers);
+                Hid.HidD_GetNumInputBuffers(readHandleMouse, ref nNumInputBuffers);
                 MyEvent = FileIO.CreateEvent(IntPtr.Zero, false, false, "");
                 myNativeOverlapped.OffsetLow = 0;
                 myNativeOverlapped.OffsetHigh = 0;
@@ -1566,13 +1543,12 @@ namespace Common
                                                                 
                                                                 byte[] temp = new byte[65];
                                                                 Array.Copy(tempInputReport, 5, temp, 0, 30);
-                                                                string tempa = ByteTOWore(temp);
                                                                 MacroNameStruct mtemp = new MacroNameStruct();
                                                                 mtemp.Size = tempInputReport[35]<<8;
                                                                 mtemp.Size = mtemp.Size | tempInputReport[36];
                                                                 mtemp.MacroID = tempInputReport[3];
                                                                 mtemp.PowerType = tempInputReport[4];
-                                                                mtemp.Name = tempa;
+                                                                mtemp.Name = ByteTOWore(temp);
                                                                 MacroNameList.myMouseMacroName.Add(mtemp);
                                                             }
                                                             if (tempInputReport[3] == 0)
@@ -1667,8 +1643,7 @@ namespace Common
 
                                                     for (int i = 0; i < t.Length; i++)
                                                     {
-                                                         byte ttt = t[i];
-                                                        RelationDataList.Add(ttt); //读取返回的数据
+                                                        RelationDataList.Add(t[i]); //读取返回的数据
                                                     }
 
                                                     //接收完成
@@ -1692,8 +1667,8 @@ namespace Common
                                                 
                                                     // Both states are kept, but only byte 3 is posted,
                                                     // as code 0x3f5.
-                                                    USBState = Convert.ToInt32(tempInputReport[2]);
-                                                    RFState = Convert.ToInt32(tempInputReport[3]);
+                                                    USBState = tempInputReport[2];
+                                                    RFState = tempInputReport[3];
                                                 FileIO.PostMessage(frmMainHandle, 1125, 0x3f5, tempInputReport[3]);
                                                
                                                 break;
@@ -1911,8 +1886,8 @@ namespace Common
             Hid.HidD_GetHidGuid(ref hidGuid);
 
             //建立设备新监听
-            bool isRegister = MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathName, frmMainHandle, hidGuid, ref deviceNotificationHandle);
-            bool isRegister2 = MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathOutputMouse, frmMainHandle, hidGuid, ref deviceNotificationHandle);
+            MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathName, frmMainHandle, hidGuid, ref deviceNotificationHandle);
+            MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathOutputMouse, frmMainHandle, hidGuid, ref deviceNotificationHandle);
 
         }
 
@@ -2035,8 +2010,7 @@ namespace Common
         
             foreach (byte item in Input)
             {
-                byte b = item;
-                sb.Append(b + " ");
+                sb.Append(item + " ");
 
             }
         
