@@ -389,7 +389,7 @@ namespace Common
             IntPtr detailDataBuffer = IntPtr.Zero;
             DeviceManagement.SP_DEVICE_INTERFACE_DATA deviceInfoData = new DeviceManagement.SP_DEVICE_INTERFACE_DATA();
             Boolean isSuccess;
-            Boolean lastDevice;
+            Boolean keepSearching;
             // devicePathNameList is shared with the keyboard scan, which also clears it, so the
             // two scans must not run at the same time.
             RelationDataList.Clear();
@@ -560,8 +560,8 @@ namespace Common
                     // myDeviceDetectedMouse only turns true in the end-of-list branch, where
                     // isSuccess is already false. So this loop always walks every interface, and
                     // detection is decided in that final scan.
-                    lastDevice = (myDeviceDetectedMouse == false) && (isSuccess == true);
-                } while (lastDevice);//当没有找到匹配的设备，并且匹配成功跳出循环
+                    keepSearching = (myDeviceDetectedMouse == false) && (isSuccess == true);
+                } while (keepSearching);//当没有找到匹配的设备，并且匹配成功跳出循环
 
             }
             catch (Exception e)
@@ -686,7 +686,7 @@ namespace Common
             IntPtr detailDataBuffer = IntPtr.Zero;
             DeviceManagement.SP_DEVICE_INTERFACE_DATA deviceInfoData = new DeviceManagement.SP_DEVICE_INTERFACE_DATA();
             Boolean isSuccess;
-            Boolean lastDevice;
+            Boolean keepSearching;
 
 
             try
@@ -844,8 +844,8 @@ namespace Common
                     // devicePathNameList still holds the matched input path, which has "mi_01" and
                     // both ids. So the next interface enumerated after a match ends the loop, and
                     // the output path is the last matching entry in the list.
-                    lastDevice = (myDeviceDetected == false) && (isSuccess == true);
-                } while (lastDevice);//当没有找到匹配的设备，并且匹配成功跳出循环
+                    keepSearching = (myDeviceDetected == false) && (isSuccess == true);
+                } while (keepSearching);//当没有找到匹配的设备，并且匹配成功跳出循环
 
             }
             catch (Exception e)
@@ -1209,22 +1209,22 @@ namespace Common
                                                             // follow the names.
                                                             if (tempInputReport[3] != 0)
                                                             {
-                                                                byte[] temp = new byte[65];
+                                                                byte[] nameBytes = new byte[65];
                                                                 // The name is the 30 bytes from byte 5, read by
                                                                 // ByteTOWore as 15 two-byte characters. The
-                                                                // remaining zero bytes of temp are dropped there.
-                                                                Array.Copy(tempInputReport, 5, temp, 0, 30);
+                                                                // remaining zero bytes of nameBytes are dropped there.
+                                                                Array.Copy(tempInputReport, 5, nameBytes, 0, 30);
 
-                                                                MacroNameStruct mtemp = new MacroNameStruct();
+                                                                MacroNameStruct macroName = new MacroNameStruct();
                                                                 // Size is big-endian from bytes 35 and 36, for
                                                                 // example 0x01, 0x20 gives 0x0120 = 288. The report
                                                                 // must be at least 37 bytes long.
-                                                                mtemp.Size = tempInputReport[35] << 8;
-                                                                mtemp.Size = mtemp.Size | tempInputReport[36];
-                                                                mtemp.MacroID = tempInputReport[3];
-                                                                mtemp.PowerType = tempInputReport[4];
-                                                                mtemp.Name = ByteTOWore(temp);
-                                                                MacroNameList.myMacroName.Add(mtemp);
+                                                                macroName.Size = tempInputReport[35] << 8;
+                                                                macroName.Size = macroName.Size | tempInputReport[36];
+                                                                macroName.MacroID = tempInputReport[3];
+                                                                macroName.PowerType = tempInputReport[4];
+                                                                macroName.Name = ByteTOWore(nameBytes);
+                                                                MacroNameList.myMacroName.Add(macroName);
                                                             }
                                                             else
                                                             {
@@ -1541,15 +1541,15 @@ namespace Common
                                                             if (tempInputReport[3] != 0)
                                                             {
                                                                 
-                                                                byte[] temp = new byte[65];
-                                                                Array.Copy(tempInputReport, 5, temp, 0, 30);
-                                                                MacroNameStruct mtemp = new MacroNameStruct();
-                                                                mtemp.Size = tempInputReport[35]<<8;
-                                                                mtemp.Size = mtemp.Size | tempInputReport[36];
-                                                                mtemp.MacroID = tempInputReport[3];
-                                                                mtemp.PowerType = tempInputReport[4];
-                                                                mtemp.Name = ByteTOWore(temp);
-                                                                MacroNameList.myMouseMacroName.Add(mtemp);
+                                                                byte[] nameBytes = new byte[65];
+                                                                Array.Copy(tempInputReport, 5, nameBytes, 0, 30);
+                                                                MacroNameStruct macroName = new MacroNameStruct();
+                                                                macroName.Size = tempInputReport[35]<<8;
+                                                                macroName.Size = macroName.Size | tempInputReport[36];
+                                                                macroName.MacroID = tempInputReport[3];
+                                                                macroName.PowerType = tempInputReport[4];
+                                                                macroName.Name = ByteTOWore(nameBytes);
+                                                                MacroNameList.myMouseMacroName.Add(macroName);
                                                             }
                                                             if (tempInputReport[3] == 0)
                                                             {
@@ -1637,13 +1637,13 @@ namespace Common
                                                     // Data packet: byte 5 is the chunk length and the
                                                     // chunk starts at byte 6, so 6 + length must not
                                                     // exceed the report length.
-                                                    byte[] t = new byte[tempInputReport[5]];
+                                                    byte[] chunk = new byte[tempInputReport[5]];
 
-                                                    System.Array.Copy(tempInputReport, 6, t, 0, tempInputReport[5]);
+                                                    System.Array.Copy(tempInputReport, 6, chunk, 0, tempInputReport[5]);
 
-                                                    for (int i = 0; i < t.Length; i++)
+                                                    for (int i = 0; i < chunk.Length; i++)
                                                     {
-                                                        RelationDataList.Add(t[i]); //读取返回的数据
+                                                        RelationDataList.Add(chunk[i]); //读取返回的数据
                                                     }
 
                                                     //接收完成
@@ -1904,7 +1904,7 @@ namespace Common
             try
             {
 
-                int numBytesWritten1 = 0;
+                int numBytesWritten = 0;
                 switch(tag)
                 {
                     case 0:
@@ -1913,7 +1913,7 @@ namespace Common
                             {
                                 // WriteFile sends outputBuffer.Length bytes; every caller in this
                                 // class passes a 65-byte buffer with the report ID in byte 0.
-                                success = FileIO.WriteFile(writeHandle, outputBuffer, outputBuffer.Length, ref numBytesWritten1, IntPtr.Zero);//将outputBuffer输出到设备
+                                success = FileIO.WriteFile(writeHandle, outputBuffer, outputBuffer.Length, ref numBytesWritten, IntPtr.Zero);//将outputBuffer输出到设备
                             }
                             break;
                         }
@@ -1921,7 +1921,7 @@ namespace Common
                         {
                             if (writeHandleMouse != null)
                             {
-                                success = FileIO.WriteFile(writeHandleMouse, outputBuffer, outputBuffer.Length, ref numBytesWritten1, IntPtr.Zero);//将outputBuffer输出到设备
+                                success = FileIO.WriteFile(writeHandleMouse, outputBuffer, outputBuffer.Length, ref numBytesWritten, IntPtr.Zero);//将outputBuffer输出到设备
                             }
                             break;
                         }
@@ -1942,7 +1942,7 @@ namespace Common
         /// </summary>
         public static void WriteInLog(string content, int flag)
         {
-            lock (obj)
+            lock (logLock)
             {
                 System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log.txt"),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + content + Environment.NewLine);
@@ -2018,7 +2018,7 @@ namespace Common
         }
         #region 线程同步处理
         //线程锁
-        private static object obj = new object();
+        private static object logLock = new object();
         #endregion
     }
 }
